@@ -5,9 +5,6 @@ using BUtility;
 using UniExtensions;
 using UnityEngine;
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Core.PathCore;
-using DG.Tweening.Plugins.Options;
 
 // ScarePlayersOut
 public class ScarePlayersOut : ControlEvent

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using System.Collections;
 using System.Collections.Generic;
-using PowerCoroutine;
 using BUtility;
 using System.Linq;
 using UniExtensions.Async;

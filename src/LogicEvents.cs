@@ -4,10 +4,8 @@ using DG.Tweening;
 using UnityEngine;
 using System.Linq;
 using BUtility;
-using PowerCoroutine;
 using UniExtensions;
 using UniExtensions.Async;
-using UniExtensions.Routines;
 using UnityEngine.UI;
 
 public class AddPlayer : ControlEvent {

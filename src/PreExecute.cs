@@ -64,7 +64,7 @@ public class PreExecute : ControlEvent {
         // Menus and sounds follow only the first current room even when players are split across
         // several.
         ModelRoom room = m.Dungeon.CurrRooms[0];
-        if (room.Type == ModelRoom.RoomType.START) {
+        if (room.Type == ModelRoom.RoomType.GEM) {
             Logic.I.addEvent( new AskAndWait { Options = new List<Model.Options>
                         {Model.Options.LEAVE, Model.Options.STAY} });
 		}
@@ -152,7 +152,7 @@ public class PreExecute : ControlEvent {
 	            AudioManager.sayWarning(r.WarningLevel); }
         } else if(r.Type == ModelRoom.RoomType.LOOT) {
 	        AudioManager.playArtifact();
-	    } else if (r.Type == ModelRoom.RoomType.START){
+	    } else if (r.Type == ModelRoom.RoomType.GEM){
             // The tutorial dialog opens only at the very first room of the first dungeon.
             if (m.DungeonId == 0 && r.Depth == 0) { 
                 v.openingTutorialDialog(true); }
@@ -199,7 +199,7 @@ public class PreExecute : ControlEvent {
     /// </summary>
     private bool splitGems(ModelRoom r) {
         Dictionary<int, int> powerMap;
-        if(r.Type==ModelRoom.RoomType.START) {
+        if(r.Type==ModelRoom.RoomType.GEM) {
             powerMap=new Dictionary<int, int>(){ {-2,1},{-1,2},{0,4},{1,8},{2,16} };
         } else {
             powerMap=new Dictionary<int, int>(){ {-2,1},{-1,1},{0,1},{1,1},{2,1} };

@@ -33,7 +33,7 @@ public class RevealRooms : ControlEvent {
 
         }
         ModelRoom r = m.Dungeon.CurrRooms[0];
-        if(r.Type==ModelRoom.RoomType.START) {
+        if(r.Type==ModelRoom.RoomType.GEM) {
             r.setGems(m.Dungeon.Bravery);
         } else if(r.Type==ModelRoom.RoomType.LOOT) {
             r.Value = Logic.I.currentLootValue();
@@ -69,7 +69,7 @@ public class RevealRooms : ControlEvent {
         // Then calculate
         for (int i=loc+1; i<d.Rooms.Count; i++) {
             ModelRoom r=d.Rooms[i];
-            if (r.Type==ModelRoom.RoomType.START) {
+            if (r.Type==ModelRoom.RoomType.GEM) {
                 r.setGems(d.Bravery);
                 myCalculatedGemShare+=r.Gems;
             } else if (r.Type==ModelRoom.RoomType.LOOT) {

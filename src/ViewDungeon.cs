@@ -239,7 +239,7 @@ public class ViewDungeon : MonoBehaviour
 
         // Create the visible room prefab.
         GameObject g = null;
-        if (room.Type == ModelRoom.RoomType.GEMS)
+        if (room.Type == ModelRoom.RoomType.GEM)
         {
             g = Instantiate(GemRoomPrefab, pos, Quaternion.identity);
         }
@@ -394,7 +394,7 @@ public class ViewDungeon : MonoBehaviour
         {
             GameObject r = myShownRooms[room.Pos];
 
-            if (room.Type == ModelRoom.RoomType.GEMS)
+            if (room.Type == ModelRoom.RoomType.GEM)
             {
                 // Light scales with remaining gems per player beyond the first. The Max keeps the
                 // divisor at least 1 for one or two players. Example: 3 gems with 4 players gives

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using DG.Tweening;
+using flippant;
 
 /// <summary>
 /// Panel for one seat: the option wheel, hand, chest and ingot counts, the catch minigame and the
