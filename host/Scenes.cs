@@ -251,6 +251,7 @@ public static class Scenes
         menu.Center.gameObject.AddComponent<TapGesture>();
         menu.Center.Icon = menu.Center.gameObject.AddComponent<Image>();
         menu.Center.Timer = add<Image>("Countdown", menu.Center.transform);
+        menu.Center.Timer.fillAmount = 0;
         menu.Slots = new Image[slots];
         for (int k = 0; k < slots; k++)
         {

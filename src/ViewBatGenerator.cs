@@ -18,6 +18,7 @@ public class ViewBatGenerator : MonoBehaviour
         {
             float angle = Random.Range(0f, 2 * Mathf.PI);
             GameObject bat = Instantiate(BatPrefab, start, Quaternion.identity);
+            bat.transform.SetParent(transform, true);
             bat.transform.DOMove(start + FlightDistance * new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0), FlightTime)
                 .SetEase(Ease.InQuad);
             Destroy(bat, FlightTime);
