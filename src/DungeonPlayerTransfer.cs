@@ -42,7 +42,7 @@ public class DungeonPlayerTransfer : ControlEvent {
     public Dictionary<int, int> LootShare = new Dictionary<int, int>();
 
     /// <summary>
-    /// Room gems to each seat's hand; the room holds that many fewer.
+    /// Gems to each seat's hand, out of the room as far as it holds them.
     /// </summary>
     public void quickGems(int count, Grid where, params int[] tablePos) {
         queue(Kind.GEMS, count, where, tablePos);
@@ -87,7 +87,8 @@ public class DungeonPlayerTransfer : ControlEvent {
             Player p = m.at(mv.TablePos);
             if (mv.What == Kind.GEMS) {
                 p.InHand += mv.Count;
-                d.roomAt(mv.Where).Gems -= mv.Count;
+                ModelRoom r = d.roomAt(mv.Where);
+                r.Gems -= Mathf.Min(r.Gems, mv.Count);
             } else if (mv.What == Kind.FREE_GEMS) {
                 p.InHand += mv.Count;
             } else if (mv.What == Kind.COINS) {

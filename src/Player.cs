@@ -65,7 +65,7 @@ public class Player {
     public void think() {
         var others = SelectableOptions.Where(o => o != Model.Options.LEAVE).ToList();
         bool qLeave = SelectableOptions.Contains(Model.Options.LEAVE) &&
-            (room().Depth >= Logic.I.State.Dungeon.RumorLeave || expectedValue() < 0 || others.Count == 0);
+            (room().Depth >= Logic.I.State.Dungeon.RumorLeave || expectedValue() < 0);
         SelectedOption = qLeave ? Model.Options.LEAVE : others[Random.Range(0, others.Count)];
     }
 }

@@ -194,7 +194,7 @@ public class PreExecute : ControlEvent {
     }
 
     /// <summary>
-    /// Returns true when any gem or little-people transfer was queued. Start rooms weight players
+    /// Returns true when any gem or little-people transfer was queued. Gem rooms weight players
     /// by SharePower, doubling per step from 1 at -2 to 16 at +2; every other room splits evenly.
     /// </summary>
     private bool splitGems(ModelRoom r) {
