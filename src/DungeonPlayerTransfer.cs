@@ -138,11 +138,9 @@ public class DungeonPlayerTransfer : ControlEvent {
                     GameObject coin = vd.getCoin(mv.Where);
                     fly(coin, View.roomPosition(mv.Where) + offset, pa.ChestIcon.transform.position, () => Object.Destroy(coin));
                 } else if (mv.What == Kind.REMIT) {
-                    GameObject gem = vd.getGem(mv.Where, vd.GemGlow, 0);
-                    fly(gem, pa.HandIcon.transform.position, View.roomPosition(mv.Where) + offset, () => vd.DespawnGem(gem));
+                    flyGem(vd, mv.Where, pa.HandIcon.transform.position, View.roomPosition(mv.Where) + offset);
                 } else {
-                    GameObject gem = vd.getGem(mv.Where, vd.GemGlow, 0);
-                    fly(gem, View.roomPosition(mv.Where) + offset, pa.HandIcon.transform.position, () => vd.DespawnGem(gem));
+                    flyGem(vd, mv.Where, View.roomPosition(mv.Where) + offset, pa.HandIcon.transform.position);
                 }
             }
             seats.Add(mv.TablePos);
@@ -155,8 +153,7 @@ public class DungeonPlayerTransfer : ControlEvent {
             for (int i = 0; i < ps.Value; i++) {
                 Grid where = PayeeLocations[next++];
                 Vector3 to = QSpiderPayee ? v.TheSpider.transform.position : View.roomPosition(where);
-                GameObject gem = vd.getGem(where, vd.GemGlow, 0);
-                fly(gem, pa.HandIcon.transform.position, to, () => vd.DespawnGem(gem));
+                flyGem(vd, where, pa.HandIcon.transform.position, to);
             }
             seats.Add(ps.Key);
         }
@@ -166,8 +163,7 @@ public class DungeonPlayerTransfer : ControlEvent {
             ViewPlayer pa = v.at(gs.Key);
             for (int i = 0; i < gs.Value; i++) {
                 Grid where = GemLocations[next++];
-                GameObject gem = vd.getGem(where, vd.GemGlow, 0);
-                fly(gem, View.roomPosition(where) + offset, pa.HandIcon.transform.position, () => vd.DespawnGem(gem));
+                flyGem(vd, where, View.roomPosition(where) + offset, pa.HandIcon.transform.position);
                 rooms.Add(where);
             }
             seats.Add(gs.Key);
@@ -197,6 +193,14 @@ public class DungeonPlayerTransfer : ControlEvent {
         });
 
         return 0;
+    }
+
+    /// <summary>
+    /// A gem from the dungeon's pool flies and goes back to the pool when it lands.
+    /// </summary>
+    void flyGem(ViewDungeon vd, Grid where, Vector3 from, Vector3 to) {
+        GameObject gem = vd.getGem(where, vd.GemGlow, 0);
+        fly(gem, from, to, () => vd.DespawnGem(gem));
     }
 
     void fly(GameObject g, Vector3 from, Vector3 to, TweenCallback done) {

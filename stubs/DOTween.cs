@@ -6,7 +6,6 @@ using UnityEngine;
 namespace DG.Tweening {
     public delegate void TweenCallback();
     public delegate void DOSetter<in T>(T pNewValue);
-    public delegate T DOGetter<out T>();
 
     public enum Ease { Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, OutBack, OutElastic }
     public enum PathType { Linear, CatmullRom }

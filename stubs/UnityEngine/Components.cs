@@ -84,12 +84,7 @@ namespace UnityEngine {
 
         public string text {
             get => myText;
-            set {
-                value ??= "";
-                if (value == myText) return;
-                myText = value;
-                Engine.Show(name, value);
-            }
+            set => Engine.Show(name, ref myText, value);
         }
     }
 

@@ -231,8 +231,12 @@ namespace UnityEngine {
         }
 
         // "The console is the screen": labels print when their text changes.
-        internal static void Show(string who, string text) {
-            Console.Out.WriteLine(who + ": " + (text ?? "").Replace("\r\n", " / ").Replace("\n", " / "));
+        // Sets a shown text and prints "<object name>: <text>" when it changes: the console is the screen.
+        internal static void Show(string who, ref string current, string text) {
+            text ??= "";
+            if (text == current) return;
+            current = text;
+            Console.Out.WriteLine(who + ": " + text.Replace("\r\n", " / ").Replace("\n", " / "));
         }
     }
 

@@ -261,7 +261,6 @@ namespace UnityEngine {
         public Vector3 localPosition { get => myLocalPosition; set => myLocalPosition = value; }
         public Quaternion localRotation { get => myLocalRotation; set => myLocalRotation = value; }
         public Vector3 localScale { get => myLocalScale; set => myLocalScale = value; }
-        public Vector3 localEulerAngles { get => myLocalRotation.eulerAngles; set => myLocalRotation = Quaternion.Euler(value); }
 
         public Vector3 position {
             get => myParent is null ? myLocalPosition : myParent.position + myLocalPosition;

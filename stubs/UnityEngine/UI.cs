@@ -7,15 +7,9 @@ namespace UnityEngine.UI {
     public class Text : Graphic {
         [SerializeField] string myText = "";
 
-        // Prints "<object name>: <text>" when the text changes: the console is the screen.
         public string text {
             get => myText;
-            set {
-                value ??= "";
-                if (value == myText) return;
-                myText = value;
-                Engine.Show(name, value);
-            }
+            set => Engine.Show(name, ref myText, value);
         }
     }
 
