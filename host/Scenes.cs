@@ -136,18 +136,10 @@ public static class Scenes
         pa.IgnotCountText = add<Text>(seat + " ingots", pt).gameObject;
 
         var game = add<ViewMiniGameCatch>("Catch Game", pt);
-        game.gameObject.AddComponent<RectTransform>();
         game.gameObject.AddComponent<MetaGesture>();
-        game.FallingArea = make("Falling Area", game.transform);
-        game.GemPrefab = rect("Falling Gem", myPrefabs);
-        game.CoinPrefab = rect("Falling Coin", myPrefabs);
-        game.WebPrefab = rect("Falling Web", myPrefabs);
-        game.Catcher = rect("Catcher", game.transform);
-        game.Instructions = make("Instructions", game.transform);
         pa.CatchGame = game;
 
-        pa.ThievingMonkey = rect("Thieving Monkey", pt);
-        pa.ThievingMonkey.AddComponent<Image>();
+        pa.ThievingMonkey = make("Thieving Monkey", pt);
         pa.PlaceRibbon = add<Image>("Place Ribbon", pt).gameObject;
         pa.AchievementTimid = make("Timid", pt);
         pa.AchievementMostGemsLost = make("Most Gems Lost", pt);

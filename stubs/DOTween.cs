@@ -7,10 +7,9 @@ namespace DG.Tweening {
     public delegate void TweenCallback();
     public delegate void DOSetter<in T>(T pNewValue);
 
-    public enum Ease { Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, OutBack, OutElastic }
+    public enum Ease { Linear, InSine, InOutSine, InQuad, OutQuad, InOutQuad, OutBack, OutElastic }
     public enum PathType { Linear, CatmullRom }
-    public enum PathMode { Ignore, Full3D, TopDown2D, Sidescroller2D }
-    public enum RotateMode { Fast }
+    public enum PathMode { TopDown2D }
 
     public class Tween {
         internal object target;
@@ -50,7 +49,6 @@ namespace DG.Tweening {
                 if (t.killed || !match) continue;
                 count++;
                 t.killed = true;
-                if (complete) Finish(t);
             }
             return count;
         }
@@ -109,7 +107,6 @@ namespace DG.Tweening {
             switch (ease) {
                 case Ease.Linear: return t;
                 case Ease.InSine: return 1f - Mathf.Cos(t * Mathf.PI / 2f);
-                case Ease.OutSine: return Mathf.Sin(t * Mathf.PI / 2f);
                 case Ease.InOutSine: return -(Mathf.Cos(Mathf.PI * t) - 1f) / 2f;
                 case Ease.InQuad: return t * t;
                 case Ease.OutQuad: return 1f - (1f - t) * (1f - t);
@@ -131,18 +128,18 @@ namespace DG.Tweening {
             return DOTween.Add(t, duration, () => from = t.position, v => t.position = Snap(DOTween.Lerp(from, endValue, v), snapping));
         }
 
-        public static Tweener DOMoveY(this Transform t, float endValue, float duration, bool snapping = false) {
+        public static Tweener DOMoveY(this Transform t, float endValue, float duration) {
             float from = 0;
             return DOTween.Add(t, duration, () => from = t.position.y, v => {
                 Vector3 p = t.position;
                 p.y = DOTween.Lerp(from, endValue, v);
-                t.position = Snap(p, snapping);
+                t.position = p;
             });
         }
 
-        public static Tweener DOLocalMove(this Transform t, Vector3 endValue, float duration, bool snapping = false) {
+        public static Tweener DOLocalMove(this Transform t, Vector3 endValue, float duration) {
             Vector3 from = default;
-            return DOTween.Add(t, duration, () => from = t.localPosition, v => t.localPosition = Snap(DOTween.Lerp(from, endValue, v), snapping));
+            return DOTween.Add(t, duration, () => from = t.localPosition, v => t.localPosition = DOTween.Lerp(from, endValue, v));
         }
 
         public static Tweener DOScale(this Transform t, Vector3 endValue, float duration) {
@@ -152,8 +149,8 @@ namespace DG.Tweening {
 
         public static Tweener DOScale(this Transform t, float endValue, float duration) => t.DOScale(Vector3.one * endValue, duration);
 
-        // Fast: each angle turns the short way round.
-        public static Tweener DORotate(this Transform t, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) {
+        // Each angle turns the short way round.
+        public static Tweener DORotate(this Transform t, Vector3 endValue, float duration) {
             Vector3 from = default, delta = default;
             return DOTween.Add(t, duration, () => {
                 from = t.eulerAngles;
@@ -163,13 +160,13 @@ namespace DG.Tweening {
 
         // Runs through the current position and the given points at constant speed.
         public static Tweener DOPath(this Transform t, Vector3[] path, float duration, PathType pathType = PathType.Linear,
-                                     PathMode pathMode = PathMode.Full3D, int resolution = 10, Color? gizmoColor = null) {
+                                     PathMode pathMode = PathMode.TopDown2D, int resolution = 10, Color? gizmoColor = null) {
             PathCurve curve = null;
             Tweener tween = DOTween.Add(t, duration, () => curve = new PathCurve(t.position, path, pathType, resolution), null);
             tween.apply = v => {
                 Vector3 p = curve.At(v);
                 t.position = p;
-                if (tween.lookAhead < 0 || pathMode == PathMode.Ignore) return;
+                if (tween.lookAhead < 0) return;
                 float ahead = Math.Max(tween.lookAhead, 1e-4f);
                 Vector3 d = curve.At(v + ahead) - p;
                 if (d.sqrMagnitude < 1e-12f) d = p - curve.At(v - ahead);
@@ -192,7 +189,7 @@ namespace DG.Tweening {
     }
 
     public static class DOVirtual {
-        public static Tween DelayedCall(float delay, TweenCallback callback, bool ignoreTimeScale = true) =>
+        public static Tween DelayedCall(float delay, TweenCallback callback) =>
             DOTween.Add(null, delay, null, null).OnComplete(callback);
     }
 

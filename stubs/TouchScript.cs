@@ -5,12 +5,10 @@ using UnityEngine;
 namespace TouchScript.Gestures {
     public class TouchPoint {
         public Vector2 Position { get; }
-        public TouchPoint(Vector2 position) { Position = position; }
     }
 
     public class MetaGestureEventArgs : EventArgs {
         public TouchPoint Touch { get; }
-        public MetaGestureEventArgs(TouchPoint touch) { Touch = touch; }
     }
 
     public class TapGesture : MonoBehaviour {
@@ -23,18 +21,10 @@ namespace TouchScript.Gestures {
         }
     }
 
+    // Nothing raises these: the host gives no touches, so handlers are not kept.
     public class MetaGesture : MonoBehaviour {
-        public event EventHandler<MetaGestureEventArgs> TouchBegan;
-        public event EventHandler<MetaGestureEventArgs> TouchMoved;
-        public event EventHandler<MetaGestureEventArgs> TouchEnded;
-
-        public void BeginTouch(Vector2 position) => Raise(TouchBegan, position);
-        public void MoveTouch(Vector2 position) => Raise(TouchMoved, position);
-        public void EndTouch(Vector2 position) => Raise(TouchEnded, position);
-
-        void Raise(EventHandler<MetaGestureEventArgs> handler, Vector2 position) {
-            if (!gameObject.activeInHierarchy) return;
-            try { handler?.Invoke(this, new MetaGestureEventArgs(new TouchPoint(position))); } catch (Exception e) { Engine.Report(e); }
-        }
+        public event EventHandler<MetaGestureEventArgs> TouchBegan { add { } remove { } }
+        public event EventHandler<MetaGestureEventArgs> TouchMoved { add { } remove { } }
+        public event EventHandler<MetaGestureEventArgs> TouchEnded { add { } remove { } }
     }
 }

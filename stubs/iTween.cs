@@ -6,7 +6,7 @@ using DG.Tweening;
 using UnityEngine;
 
 public class iTween {
-    public enum EaseType { linear, easeInQuad, easeOutQuad, easeInOutQuad, easeInSine, easeOutSine, easeInOutSine, easeOutBack, easeOutElastic }
+    public enum EaseType { easeInOutSine }
 
     public static Hashtable Hash(params object[] args) {
         var table = new Hashtable();
@@ -14,7 +14,7 @@ public class iTween {
         return table;
     }
 
-    // Keys: "path" (Vector3[]), "time", "delay", "islocal", "movetopath" (default true: start from where the
+    // Keys: "path" (Vector3[]), "time", "islocal", "movetopath" (default true: start from where the
     // object is), "easetype", "oncomplete" (an Action). Runs on the engine's frames as a tween.
     public static void MoveTo(GameObject target, Hashtable args) {
         Transform tr = target.transform;
@@ -31,6 +31,6 @@ public class iTween {
         }, v => {
             if (local) tr.localPosition = curve.At(v);
             else tr.position = curve.At(v);
-        }).SetEase(ease).SetDelay(Convert.ToSingle(args["delay"] ?? 0f)).OnComplete(() => done?.Invoke());
+        }).SetEase(ease).OnComplete(() => done?.Invoke());
     }
 }

@@ -4,13 +4,13 @@ using System;
 namespace UnityEngine {
     // Data of built-ins is public or [SerializeField], so Instantiate copies it.
     public class Camera : Behaviour {
-        // The first enabled Camera on an active object of the scene.
+        // The first Camera on an active object of the scene.
         public static Camera main {
             get {
                 foreach (var g in Engine.objects) {
                     if (g.destroyed || !g.activeInHierarchy) continue;
                     var c = g.GetComponent<Camera>();
-                    if (c is not null && c.enabled) return c;
+                    if (c is not null) return c;
                 }
                 return null;
             }
@@ -71,9 +71,6 @@ namespace UnityEngine {
     public class AudioClip : Object { }
 
     public class AudioSource : Behaviour {
-        public AudioClip clip;
-
-        public void Play() { }
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f) {
             if (clip is not null) Console.Out.WriteLine("(sound) " + clip.name);
         }
@@ -104,7 +101,6 @@ namespace UnityEngine {
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public sealed class HeaderAttribute : Attribute {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 }

@@ -3,33 +3,22 @@ using System;
 using System.Globalization;
 
 namespace UnityEngine {
-    public struct Vector2 : IEquatable<Vector2> {
+    public struct Vector2 {
         public float x, y;
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
-        public static Vector2 zero => new Vector2(0, 0);
-        public static Vector2 one => new Vector2(1, 1);
         public static Vector2 up => new Vector2(0, 1);
-        public static Vector2 down => new Vector2(0, -1);
-        public static Vector2 left => new Vector2(-1, 0);
-        public static Vector2 right => new Vector2(1, 0);
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
-        public Vector2 normalized => magnitude > 1e-5f ? this / magnitude : zero;
         public void Set(float newX, float newY) { x = newX; y = newY; }
 
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp01(t);
-        public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
         public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-        public static bool operator ==(Vector2 a, Vector2 b) => (a - b).magnitude < 1e-5f;
-        public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
 
@@ -48,17 +37,13 @@ namespace UnityEngine {
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 up => new Vector3(0, 1, 0);
-        public static Vector3 down => new Vector3(0, -1, 0);
         public static Vector3 left => new Vector3(-1, 0, 0);
         public static Vector3 right => new Vector3(1, 0, 0);
         public static Vector3 forward => new Vector3(0, 0, 1);
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
         public float sqrMagnitude => x * x + y * y + z * z;
-        public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
-        public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
 
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
         public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 
@@ -67,9 +52,6 @@ namespace UnityEngine {
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
-        public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
-        public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 
         public bool Equals(Vector3 o) => x == o.x && y == o.y && z == o.z;
         public override bool Equals(object o) => o is Vector3 v && Equals(v);
@@ -78,7 +60,7 @@ namespace UnityEngine {
     }
 
     // Kept as Euler angles in degrees; '*' adds the angles (exact for turns about one axis, as the game uses).
-    public struct Quaternion : IEquatable<Quaternion> {
+    public struct Quaternion {
         Vector3 myEuler;
 
         public static Quaternion identity => default;
@@ -86,21 +68,10 @@ namespace UnityEngine {
         public static Quaternion Euler(Vector3 euler) => new Quaternion { myEuler = euler };
         public static Quaternion Inverse(Quaternion q) => Euler(-q.myEuler);
 
-        public Vector3 eulerAngles {
-            get => new Vector3(Mathf.Repeat(myEuler.x, 360f), Mathf.Repeat(myEuler.y, 360f), Mathf.Repeat(myEuler.z, 360f));
-            set => myEuler = value;
-        }
+        public Vector3 eulerAngles => new Vector3(Mathf.Repeat(myEuler.x, 360f), Mathf.Repeat(myEuler.y, 360f), Mathf.Repeat(myEuler.z, 360f));
 
         public static Quaternion operator *(Quaternion a, Quaternion b) => Euler(a.myEuler + b.myEuler);
-        public static bool operator ==(Quaternion a, Quaternion b) {
-            Vector3 d = a.myEuler - b.myEuler;
-            return Math.Abs(Mathf.DeltaAngle(0, d.x)) < 1e-3f && Math.Abs(Mathf.DeltaAngle(0, d.y)) < 1e-3f && Math.Abs(Mathf.DeltaAngle(0, d.z)) < 1e-3f;
-        }
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 
-        public bool Equals(Quaternion o) => this == o;
-        public override bool Equals(object o) => o is Quaternion q && this == q;
-        public override int GetHashCode() => eulerAngles.GetHashCode();
         public override string ToString() => "Euler" + eulerAngles;
     }
 
@@ -108,13 +79,11 @@ namespace UnityEngine {
         public float r, g, b, a;
 
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 
         public static Color white => new Color(1, 1, 1, 1);
         public static Color black => new Color(0, 0, 0, 1);
         public static Color red => new Color(1, 0, 0, 1);
         public static Color green => new Color(0, 1, 0, 1);
-        public static Color clear => new Color(0, 0, 0, 0);
 
         public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
         public static Color operator *(Color c, float d) => new Color(c.r * d, c.g * d, c.b * d, c.a * d);
@@ -127,7 +96,6 @@ namespace UnityEngine {
     public struct Matrix4x4 {
         Vector3 myTranslation;
 
-        public static Matrix4x4 identity => default;
         public static Matrix4x4 Translate(Vector3 v) => new Matrix4x4 { myTranslation = v };
         public Vector3 MultiplyPoint(Vector3 point) => point + myTranslation;
     }
@@ -139,15 +107,10 @@ namespace UnityEngine {
 
         public static int FloorToInt(float f) => (int)Math.Floor(f);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
-        public static int RoundToInt(float f) => (int)Math.Round(f);
         public static int Min(int a, int b) => a < b ? a : b;
-        public static int Min(params int[] values) { int m = values[0]; foreach (int v in values) m = v < m ? v : m; return m; }
         public static float Min(float a, float b) => a < b ? a : b;
-        public static float Min(params float[] values) { float m = values[0]; foreach (float v in values) m = v < m ? v : m; return m; }
         public static int Max(int a, int b) => a > b ? a : b;
-        public static int Max(params int[] values) { int m = values[0]; foreach (int v in values) m = v > m ? v : m; return m; }
         public static float Max(float a, float b) => a > b ? a : b;
-        public static float Max(params float[] values) { float m = values[0]; foreach (float v in values) m = v > m ? v : m; return m; }
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
@@ -164,7 +127,6 @@ namespace UnityEngine {
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Tan(float f) => (float)Math.Tan(f);
-        public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static bool Approximately(float a, float b) =>
             Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8);
     }
@@ -188,10 +150,6 @@ namespace UnityEngine {
         public static int NameToLayer(string layerName) {
             switch (layerName) {
                 case "Default": return 0;
-                case "TransparentFX": return 1;
-                case "Ignore Raycast": return 2;
-                case "Water": return 4;
-                case "UI": return 5;
                 default: return -1;
             }
         }

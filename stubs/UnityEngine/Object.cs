@@ -14,7 +14,6 @@ namespace UnityEngine {
         internal static bool Alive(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
 
         // Unity's "fake null": a destroyed object compares equal to null.
-        public static implicit operator bool(Object o) => Alive(o);
         public static bool operator ==(Object a, Object b) {
             bool an = !Alive(a), bn = !Alive(b);
             return an || bn ? an && bn : ReferenceEquals(a, b);
@@ -24,15 +23,14 @@ namespace UnityEngine {
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
         public override string ToString() => name + " (" + GetType().Name + ")";
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, default, default);
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, false, default, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Clone(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, default, default);
+            (T)Clone(original, true, position, rotation);
 
         public static void Destroy(Object obj, float t = 0f) => Engine.DestroyLater(obj, t);
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 
-        static Object Clone(Object original, Transform parent, bool place, Vector3 position, Quaternion rotation) {
+        static Object Clone(Object original, bool place, Vector3 position, Quaternion rotation) {
             if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             if (source is null) {
@@ -44,10 +42,6 @@ namespace UnityEngine {
             GameObject root = CopyTree(source, map);
             foreach (var pair in map) {
                 if (pair.Key is Component c) CopyFields(c, (Component)pair.Value, map);
-            }
-            if (parent is not null) {
-                root.transform.myParent = parent;
-                parent.children.Add(root.transform);
             }
             if (place) {
                 root.transform.position = position;
@@ -111,7 +105,6 @@ namespace UnityEngine {
         public int layer;
         public Transform transform { get; private set; }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
         internal GameObject(string name, bool withTransform) {
             this.name = name;
@@ -228,10 +221,7 @@ namespace UnityEngine {
     }
 
     public class Behaviour : Component {
-        [SerializeField] bool myEnabled = true;
-
-        public bool enabled { get => myEnabled; set => myEnabled = value; }
-        public bool isActiveAndEnabled => myEnabled && gameObject is not null && gameObject.activeInHierarchy;
+        public bool isActiveAndEnabled => gameObject is not null && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour {
@@ -239,14 +229,6 @@ namespace UnityEngine {
         internal Action updateCall, lateUpdateCall;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartRoutine(this, routine);
-        public void StopCoroutine(Coroutine routine) {
-            if (routine is not null) routine.done = true;
-        }
-        public void StopAllCoroutines() {
-            foreach (var r in Engine.routines) {
-                if (ReferenceEquals(r.owner, this)) r.done = true;
-            }
-        }
     }
 
     // World position = parent's world position + localPosition (offset only);
@@ -270,9 +252,7 @@ namespace UnityEngine {
             get => myParent is null ? myLocalRotation : myParent.rotation * myLocalRotation;
             set => myLocalRotation = myParent is null ? value : Quaternion.Inverse(myParent.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-
-        public Transform parent { get => myParent; set => SetParent(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
         public void SetParent(Transform p, bool worldPositionStays = true) {
             if (!Alive(p)) p = null;

@@ -12,7 +12,6 @@ namespace UnityEngine {
     public static class PlayerPrefs {
         sealed class Store {
             public Dictionary<string, int> Ints { get; set; } = new Dictionary<string, int>();
-            public Dictionary<string, float> Floats { get; set; } = new Dictionary<string, float>();
             public Dictionary<string, string> Strings { get; set; } = new Dictionary<string, string>();
         }
 
@@ -37,25 +36,16 @@ namespace UnityEngine {
         }
 
         public static int GetInt(string key, int defaultValue = 0) => S.Ints.TryGetValue(key, out int v) ? v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => S.Floats.TryGetValue(key, out float v) ? v : defaultValue;
         public static string GetString(string key, string defaultValue = "") => S.Strings.TryGetValue(key, out string v) ? v : defaultValue;
 
         public static void SetInt(string key, int value) { DeleteKey(key); S.Ints[key] = value; }
-        public static void SetFloat(string key, float value) { DeleteKey(key); S.Floats[key] = value; }
         public static void SetString(string key, string value) { DeleteKey(key); S.Strings[key] = value ?? ""; }
 
-        public static bool HasKey(string key) => S.Ints.ContainsKey(key) || S.Floats.ContainsKey(key) || S.Strings.ContainsKey(key);
+        public static bool HasKey(string key) => S.Ints.ContainsKey(key) || S.Strings.ContainsKey(key);
 
         public static void DeleteKey(string key) {
             S.Ints.Remove(key);
-            S.Floats.Remove(key);
             S.Strings.Remove(key);
-        }
-
-        public static void DeleteAll() {
-            S.Ints.Clear();
-            S.Floats.Clear();
-            S.Strings.Clear();
         }
 
         public static void Save() {
