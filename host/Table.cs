@@ -1,6 +1,7 @@
 // The host's table: turns typed commands into the touches and buttons of the scenes, runs the
 // engine after each, and prints what a player would see that no text on the table shows.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using flippant;
@@ -12,12 +13,24 @@ using UnityEngine.UI;
 public static class Table
 {
     /// <summary>
-    /// Longest simulated time one command runs the game before the prompt comes back.
+    /// The longest flight of gems, coins or loot: a step's figures show when it lands.
     /// </summary>
-    private static float SETTLE_TIME = 60f;
+    private static float FLIGHT_TIME = 2f;
+
+    /// <summary>
+    /// A game that in this long has neither asked a human nor ended has stopped for good (an undo
+    /// can drop the events that would carry it on).
+    /// </summary>
+    private static float STALL_TIME = 3600f;
+
+    /// <summary>
+    /// Seats of humans that the AI plays now, until a pick takes them back.
+    /// </summary>
+    private static readonly HashSet<int> myAISeats = new HashSet<int>();
 
     public static void start()
     {
+        myAISeats.Clear();
         Scenes.register();
         SceneManager.LoadScene(Scenes.TITLE);
         Engine.Run(1);
@@ -41,6 +54,10 @@ public static class Table
         {
             Console.WriteLine("usage: see README.md");
         }
+        catch (Exception e)
+        {
+            Engine.Report(e);
+        }
         settle();
         show();
     }
@@ -51,9 +68,9 @@ public static class Table
         switch (w[0])
         {
             case "seat": seat(seatNumber(w, 1), word(w, 2)); break;
-            case "play": tap(menu().PlayButton.gameObject); break;
-            case "pick": pick(seatNumber(w, 1), word(w, 2)); break;
-            case "ai": pick(seatNumber(w, 1), Model.Options.AI_CONTROLLED.ToString()); break;
+            case "play": tap(menu().PlayButton.gameObject); myAISeats.Clear(); break;
+            case "pick": pick(seatNumber(w, 1), word(w, 2)); myAISeats.Remove(num(w, 1)); break;
+            case "ai": pick(seatNumber(w, 1), Model.Options.AI_CONTROLLED.ToString()); myAISeats.Add(num(w, 1)); break;
             case "value": tap(game().at(seatNumber(w, 1)).ExpectedValue.gameObject); break;
             case "wait": Engine.Run(float.Parse(word(w, 1), CultureInfo.InvariantCulture)); break;
             case "stats": l.populateStats(Scenes.StatsText); break;
@@ -110,6 +127,9 @@ public static class Table
     static void pick(int n, string option)
     {
         PieMenu wheel = game().at(n).OptionMenu;
+        // The AI's seat shows its wheel only while its countdown runs: wait for it to take the seat back.
+        if (!wheel.gameObject.activeInHierarchy && Scenes.Logic.State.at(n)?.QAI == true)
+            runUntil(() => wheel.gameObject.activeInHierarchy);
         if (!wheel.gameObject.activeInHierarchy)
             throw new InvalidOperationException("seat " + n + " has nothing to choose now");
         choose(wheel, option, "seat " + n);
@@ -117,19 +137,22 @@ public static class Table
 
     /// <summary>
     /// As a player does it: opens the wheel with its centre, then touches the slot with that icon.
+    /// A wheel without that icon is left as it is.
     /// </summary>
     static void choose(PieMenu wheel, string icon, string who)
     {
-        if (!qOpen(wheel)) tap(wheel.Center.gameObject);
-        Image slot = wheel.Slots.FirstOrDefault(s => s.gameObject.activeInHierarchy &&
-            string.Equals(s.sprite.name, icon, StringComparison.OrdinalIgnoreCase));
+        Func<Image, bool> named = s => s.sprite != null && string.Equals(s.sprite.name, icon, StringComparison.OrdinalIgnoreCase);
+        if (wheel.Slots.Any(named) && !qOpen(wheel)) tap(wheel.Center.gameObject);
+        Image slot = wheel.Slots.FirstOrDefault(s => s.gameObject.activeInHierarchy && named(s));
         if (slot == null)
             throw new InvalidOperationException(who + "'s wheel has no " + icon);
         tap(slot.gameObject);
     }
 
     /// <summary>
-    /// Runs the engine a few seconds, or in a game until a human seat is asked to choose.
+    /// Runs the engine a few seconds, or in a game until a human seat has to choose (or the AI's
+    /// seat of a human shows its wheel again) or the game is over. Then it runs on while flights
+    /// may still land, so the step's figures show before the wheel.
     /// </summary>
     static void settle()
     {
@@ -138,18 +161,43 @@ public static class Table
             Engine.Run(3);
             return;
         }
-        for (float t = 0; t < SETTLE_TIME; t += 0.5f)
+        var down = new HashSet<int>();
+        runUntil(() =>
         {
-            Engine.Run(0.5f);
-            if (t >= 2 && qAwaitingHuman()) return;
+            down.UnionWith(myAISeats.Where(n => !qWheelUp(n)));
+            return qAwaitingHuman() || myAISeats.Any(n => down.Contains(n) && qWheelUp(n));
+        });
+        // The AI's countdown sends the choices out 1.5 s after its wheel shows.
+        for (float t = 0; t < FLIGHT_TIME && (qAwaitingHuman() || t < 1); t += Engine.FrameTime)
+            Engine.Step();
+    }
+
+    /// <summary>
+    /// Runs frames until done, the game is over or the game has stalled.
+    /// </summary>
+    static void runUntil(Func<bool> done)
+    {
+        for (float t = 0; t < STALL_TIME; t += Engine.FrameTime)
+        {
+            Engine.Step();
+            if (done() || qOver()) return;
         }
     }
 
     static bool qAwaitingHuman()
     {
         Model m = Scenes.Logic.State;
-        return m != null && m.Players != null && m.Players.Any(p => !p.QAI && p.QInside && !p.SelectedOption.HasValue &&
-            Scenes.Logic.GameView.at(p.TablePos).OptionMenu.gameObject.activeInHierarchy);
+        return m != null && m.Players != null && m.Players.Any(p => !p.QAI && !p.SelectedOption.HasValue && qWheelUp(p.TablePos));
+    }
+
+    static bool qWheelUp(int n)
+    {
+        return Scenes.Logic.State.at(n)?.QInside == true && Scenes.Logic.GameView.at(n).OptionMenu.gameObject.activeInHierarchy;
+    }
+
+    static bool qOver()
+    {
+        return Scenes.Logic.GameView == null || Scenes.Logic.GameView.PlayerAreas.Any(pa => pa.PlaceRibbon.activeInHierarchy);
     }
 
     /// <summary>

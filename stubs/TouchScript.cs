@@ -1,4 +1,4 @@
-// Stand-in for TouchScript's tap and meta gestures; the host raises them (written for this project; not TouchScript's code).
+// Stand-in for TouchScript's tap and meta gestures; the host raises the taps (written for this project; not TouchScript's code).
 using System;
 using UnityEngine;
 

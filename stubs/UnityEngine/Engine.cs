@@ -67,7 +67,7 @@ namespace UnityEngine {
             while (now < end) Step();
         }
 
-        internal static void Report(Exception e) {
+        public static void Report(Exception e) {
             if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
             Console.Error.WriteLine(e);
             UnhandledException?.Invoke(e);
