@@ -108,15 +108,14 @@ public abstract class Control : MonoBehaviour {
     /// QContinueUndo set. An empty history is not guarded against.
     /// </summary>
     public void undo() {
-        myPendingEvents.Clear();
-
         ControlEvent e = myEvents.Pop(-1);
-        // A non-undoable event is put back so the history is left unchanged.
+        // A non-undoable event is put back so the history and the pending events are left unchanged.
         if (!e.QUndoable) {
             myEvents.Add(e);
             Debug.Log("Control::undo - Attempting to undo an event that can't be undone.");
             return;
         }
+        myPendingEvents.Clear();
         save(SaveFilename);
         // Undo only runs Act with qUndo = true; model state is not rolled back here.
         e.Act(true);

@@ -63,7 +63,7 @@ public class DungeonPlayerTransfer : ControlEvent {
     }
 
     /// <summary>
-    /// Gems from each seat's hand, paid to the room.
+    /// Gems from each seat's hand, paid to the room, as far as the hand holds them.
     /// </summary>
     public void quickRemit(int count, Grid where, params int[] tablePos) {
         queue(Kind.REMIT, count, where, tablePos);
@@ -95,6 +95,8 @@ public class DungeonPlayerTransfer : ControlEvent {
                 p.InChest += mv.Count;
                 d.roomAt(mv.Where).Coins -= mv.Count;
             } else {
+                // A remit takes no more than the hand holds; Act flies what was taken.
+                mv.Count = Mathf.Min(mv.Count, p.InHand);
                 p.InHand -= mv.Count;
             }
         }

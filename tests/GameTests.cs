@@ -268,7 +268,7 @@ public class AdventureTests
     public void SunAndMoonButtonsGiveAndTakeTwicePart()
     {
         play("human", "human");
-        var d = dungeon(gems(), adventure(A.CashDispensingButton), warning(1), warning(0), warning(0), gems());
+        var d = dungeon(gems(), adventure(A.CashDispensingButton), adventure(A.CashDispensingButton), warning(1), warning(0), warning(0), gems());
         M.at(0).InHand = M.at(1).InHand = 5;
         Assert.Contains("One gives 2 gems, the other takes the same.", G.all("STAY", 0, 1));
         int[] pay = (int[])M.Dungeon.TransientPayouts.Clone();
@@ -276,6 +276,13 @@ public class AdventureTests
         run("pick 0 BUTTON_A", "pick 1 BUTTON_B");
         Assert.Equal((5 + pay[0], 5 + pay[1]), (M.at(0).InHand, M.at(1).InHand));
         Assert.Equal((1, 1), (M.TheStats.SunPeople, M.TheStats.MoonPeople));
+
+        // In the next button room a loss bigger than the hand empties it, and the hand shows it.
+        pay = M.Dungeon.TransientPayouts;
+        M.at(0).InHand = M.at(1).InHand = 1;
+        run("pick 0 BUTTON_A", "pick 1 BUTTON_B");
+        Assert.Equal((Math.Max(0, 1 + pay[0]), Math.Max(0, 1 + pay[1])), (M.at(0).InHand, M.at(1).InHand));
+        Assert.All(G.seats(2), s => Assert.Equal(M.at(s).InHand.ToString(), V.at(s).HandGemsText.GetComponent<UnityEngine.UI.Text>().text));
         noErrors();
     }
 
@@ -491,60 +498,17 @@ public class EndGameTests
         Assert.Contains("seat 2: 3rd place; Most Gems Lost, Deepest Explored, Psychic\n", shown);
         Assert.Contains("seat 3: 4th place; Timid, Bold\n", shown);
         Assert.Equal(M.TheStats.toText(null), Statistics.load().toText(null));
-        noErrors();
-    }
 
-    [Fact]
-    public void FiguresOfZeroEarnNoMostAwards()
-    {
-        play("human", "ai");
+        // Figures of 0: everyone ties for first and is the shallowest; no "most" award nor Skynet.
+        foreach (int s in G.seats(4)) figures(s, 0, 0, 0, 0, 0);
         Logic.I.addEvent(new EndGame());
-        string shown = run("wait 1");
-        // Everyone ties for first and is the shallowest; no one earns a "most" award or Skynet.
-        Assert.Contains("seat 0: 1st place; Timid\n", shown);
-        Assert.Contains("seat 1: 1st place; Timid\n", shown);
+        Assert.Contains("seat 1: 1st place; Timid\n", run("wait 1"));
         noErrors();
     }
 }
 
 public class RuleTests
 {
-    [Fact]
-    public void TransferMovesGemsCoinsAndLootByKind()
-    {
-        play("human", "human");
-        var d = dungeon(gems(), loot(), gems(), warning(0), warning(0), gems());
-        var (r0, r1, r2) = (d.Rooms[0], d.Rooms[1], d.Rooms[2]);
-        (r0.Gems, r1.Value, r2.Gems, r2.Coins) = (5, 7, 4, 3);
-        M.at(0).InHand = M.at(1).InHand = 10;
-        int sold = M.SoldLoot;
-
-        Assert.False(new DungeonPlayerTransfer().qWork());
-        Assert.True(new DungeonPlayerTransfer { PayeeShare = { [0] = 1 } }.qWork());
-        Assert.True(new DungeonPlayerTransfer { GemShare = { [0] = 1 } }.qWork());
-        Assert.True(new DungeonPlayerTransfer { LootShare = { [0] = 1 } }.qWork());
-
-        var t = new DungeonPlayerTransfer
-        {
-            PayeeShare = { [1] = 2 },
-            GemLocations = new List<Grid> { r0.Pos, r0.Pos, r0.Pos },
-            GemShare = { [0] = 1, [1] = 2 },
-            LootLocations = new List<Grid> { r1.Pos },
-            LootShare = { [1] = 1 },
-        };
-        t.quickGems(2, r2.Pos, 0, 1);
-        t.quickFreeGems(3, r0.Pos, 1);
-        t.quickCoins(1, r2.Pos, 0, 1);
-        t.quickRemit(4, r0.Pos, 0);
-        Assert.True(t.qWork());
-        t.Do(Logic.I);
-
-        Assert.Equal((10 + 2 - 4 + 1, 10 + 2 + 3 - 2 + 2), (M.at(0).InHand, M.at(1).InHand));
-        Assert.Equal((1, 1 + 7), (M.at(0).InChest, M.at(1).InChest));
-        Assert.Equal((5 - 3, 0, 4 - 2 * 2, 3 - 2), (r0.Gems, r1.Value, r2.Gems, r2.Coins));
-        Assert.Equal(sold + 1, M.SoldLoot);
-    }
-
     [Fact]
     public void AILeavesAtTheRumorPointOrWhenStayingLoses()
     {

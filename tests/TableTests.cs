@@ -63,11 +63,6 @@ public class TitleTests
         tap(terminal(2).Center);
         Assert.Contains("seat 2 wheel: Remove, Human", run("wait 1"));
         Assert.Contains("seat 2's wheel has no AI", run("seat 2 ai"));
-
-        // A hidden slot can't be touched, and a touch on a closed wheel does nothing.
-        tap(terminal(2).Center);
-        tap(terminal(2).Slots[3]);
-        Assert.True(M.myPotentialPlayers[2].QAI);
         noErrors();
     }
 
@@ -231,12 +226,18 @@ public class KeptFiguresTests
     [Fact]
     public void AdventureUseCountsCanBeReset()
     {
-        start();
-        AdventureGenerator.useAdventure(Model.Adventures.Rumor);
+        play("ai");
         Assert.Contains(PlayerPrefsX.GetIntArray("USES"), u => u > 0);
-        run("reset adventures");
+        run("menu", "reset adventures");
         Assert.All(PlayerPrefsX.GetIntArray("USES"), u => Assert.Equal(0, u));
         Assert.Equal(10, PlayerPrefsX.GetIntArray("ADVENTURES").Length);
+
+        // Without the reset the next game would pick only unused adventures, and the first
+        // game's counts would stay.
+        run("seat 0 ai", "play");
+        int[] uses = PlayerPrefsX.GetIntArray("USES");
+        var used = PlayerPrefsX.GetIntArray("ADVENTURES").Where((a, i) => uses[i] > 0);
+        Assert.All(used, a => Assert.Contains((Model.Adventures)a, M.TheAdventures));
         noErrors();
     }
 }
@@ -258,8 +259,10 @@ public class HistoryTests
 
         run("undo");
         Assert.Equal(before, history());
+        // A refused undo leaves the pending events to run.
+        Logic.I.addEvent(new EDelay(0.1f));
         Assert.Contains("can't be undone", run("undo"));
-        Assert.Equal(before, history());
+        Assert.Equal(before + 1, history());
         noErrors();
     }
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -23,11 +24,19 @@ public static class TestTable
     public static View V => Logic.I.GameView;
 
     /// <summary>
-    /// A new table on an empty data folder (or the given one), at the title screen.
+    /// A new table on an empty data folder (or the given one), at the title screen, with the
+    /// clock, the cached adventures and the settings of a new start of the program.
     /// </summary>
     public static void start(int seed = 1, string data = null)
     {
         Errors.Clear();
+        const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+        typeof(Engine).GetProperty("Frame").SetValue(null, 0);
+        typeof(Engine).GetField("now", statics).SetValue(null, 0.0);
+        typeof(AdventureGenerator).GetField("myVersion", statics).SetValue(null, null);
+        typeof(AdventureGenerator).GetField("myPotentialAdventures", statics).SetValue(null, null);
+        QualitySettings.SetQualityLevel(0);
+        UnityEngine.Screen.fullScreen = true;
         Application.persistentDataPath = data ?? Directory.CreateTempSubdirectory("table").FullName;
         UnityEngine.Random.InitState(seed);
         Screen = new StringWriter();
