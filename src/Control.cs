@@ -43,6 +43,8 @@ public abstract class Control : MonoBehaviour {
                 // The flag is set only around Do, so events added from inside Do are marked as
                 // spawned during an event, while those added during Act or the delay are not.
                 myQProcessingEvent = true;
+                e.Seed = Random.Range(int.MinValue, int.MaxValue);
+                Random.InitState(e.Seed);
                 e.Do(this);
                 myQProcessingEvent = false;
 
@@ -85,7 +87,7 @@ public abstract class Control : MonoBehaviour {
 
     /// <summary>
     /// Rebuilds state by running only Do for each stored event, with no Act, so no visuals, delays
-    /// or saves happen during replay.
+    /// or saves happen during replay. Each Do draws from the seed its event kept when it first ran.
     /// </summary>
     protected void reprocessEvents(List<ControlEvent> events) {
         // Consumes the passed list, so a caller must not hand in myEvents itself.
@@ -96,6 +98,7 @@ public abstract class Control : MonoBehaviour {
         while (events.Count > 0) {
             var e = events.Pop(0);
             myEvents.Add(e);
+            Random.InitState(e.Seed);
             e.Do(this);
         }
 
@@ -134,10 +137,10 @@ public abstract class Control : MonoBehaviour {
     public void lazyUndo() {
         myPendingEvents.Clear();
 
-        while (myEvents.Count > 0) {
-            ControlEvent lastEvent = myEvents.Get(-1);
+        for (int i = myEvents.Count - 1; i >= 0; i--) {
+            ControlEvent lastEvent = myEvents[i];
             if (lastEvent.QUndoable) {
-                myEvents.Pop(-1);
+                myEvents.RemoveAt(i);
             }
             // A non-undoable event that continues undo is kept but skipped past, so undoable
             // events before it can still be removed.

@@ -16,6 +16,10 @@ public abstract class ControlEvent {
     public bool QUndoable;
     public bool QContinueUndo;
     public bool QSpawnedDuringEvent;
+    /// <summary>
+    /// Seeds Random for Do, so a replay draws what the first run drew.
+    /// </summary>
+    public int Seed;
 
     public abstract void Do(Control c);
 

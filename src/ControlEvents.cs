@@ -101,6 +101,11 @@ public class ScarePlayersOut : ControlEvent
 // StartGame
 public class StartGame : ControlEvent
 {
+	/// <summary>
+	/// The adventures drawn when the game started, kept so a replay plays the same ones.
+	/// </summary>
+	public List<Model.Adventures> TheAdventures;
+
 	public override void Do(Control c)
 	{
 		Model m = Logic.I.State;
@@ -115,8 +120,12 @@ public class StartGame : ControlEvent
 
 		// AdventureGenerator returns the least-used adventures, and shuffling here also randomises
 		// their order within the round.
-		m.TheAdventures = new List<Model.Adventures>(AdventureGenerator.adventures());
-		m.TheAdventures.Shuffle();
+		if (TheAdventures == null)
+		{
+			TheAdventures = new List<Model.Adventures>(AdventureGenerator.adventures());
+			TheAdventures.Shuffle();
+		}
+		m.TheAdventures = TheAdventures;
 
 		Logic.I.addEvent(new BuildDungeon());
 		Logic.I.addEvent(new RevealRooms());
@@ -143,6 +152,11 @@ public class TransferToChest : ControlEvent
 	{
 		Model m = Logic.I.State;
 
+		foreach (int p in LeavingPlayers)
+		{
+			Logic.I.State.TheStats.GemsLooted += Logic.I.State.at(p).InHand;
+		}
+
 		// During reprocessing the coroutine in Act does not move the gems, so the model is updated
 		// here at once.
 		if (c.QReprocessingEvents)
@@ -153,11 +167,6 @@ public class TransferToChest : ControlEvent
 				player.InChest += player.InHand;
 				player.InHand = 0;
 			}
-		}
-
-		foreach (int p in LeavingPlayers)
-		{
-			Logic.I.State.TheStats.GemsLooted += Logic.I.State.at(p).InHand;
 		}
 	}
 

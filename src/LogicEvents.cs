@@ -60,11 +60,11 @@ public class AskAndWait : ControlEvent {
         }
 
         // With no human inside the countdown starts at once, and Act waits 2 s so the AI choices
-        // can be seen.
+        // can be seen. A replay has the choices already.
         bool qInstant = m.Players.All(tp => !tp.QInside || tp.QAI);
         myAIDelay = m.Players.All(tp => !tp.QInside || tp.QAI) ? 2 : 0;
 
-        if (qInstant) {
+        if (qInstant && !c.QReprocessingEvents) {
             Logic.I.forceDelayStart();
         }
     }
@@ -268,8 +268,8 @@ public class BuildDungeon : ControlEvent {
 
             } else if (r.Type == ModelRoom.RoomType.ADVENTURE) {
                 // Parts count adventure rooms in order; the generator is told which adventure is
-                // in use when part 1 appears.
-                if (adventurePart == 1) {
+                // in use when part 1 appears, once: not again on a replay.
+                if (adventurePart == 1 && !Logic.I.QReprocessingEvents) {
                     AdventureGenerator.useAdventure(r.Adventure);
                 }
                 r.Part = adventurePart;

@@ -96,8 +96,8 @@ public class PreExecute : ControlEvent {
                 Logic.I.addEvent(new AskAndWait { Options = list});
             } else if (room.Adventure == Model.Adventures.LakeCrossingNoChoice) {
                 // No menu here: after 1.5s every seat is sent STAY straight to PostExecute,
-                // whether or not that player is inside.
-                DOVirtual.DelayedCall(1.5f, delegate() {
+                // whether or not that player is inside. A replay has that PostExecute already.
+                if (!c.QReprocessingEvents) DOVirtual.DelayedCall(1.5f, delegate() {
                     PostExecute p = new PostExecute();
                     for(int i=0; i<Model.MAX_PLAYERS; i++) {
                         p.SelectedOptions[i]=Model.Options.STAY;
@@ -260,8 +260,9 @@ public class PreExecute : ControlEvent {
         // Coins
         List<Player> inRoom = Logic.I.State.Players.Where(p => p.QInside && p.room().Pos == r.Pos).ToList();
         // Give away the coins
-        int share = Mathf.FloorToInt((float)(r.Coins / inRoom.Count));
-        // Fewer coins than players means nobody gets any, and the coins stay in the room.
+        int share = inRoom.Count == 0 ? 0 : Mathf.FloorToInt((float)(r.Coins / inRoom.Count));
+        // Fewer coins than players, or nobody inside, means nobody gets any, and the coins stay in
+        // the room.
         if (share == 0) {
             return; }
         dpt.Duration = 0.1f * share;

@@ -93,10 +93,11 @@ public class RevealRooms : ControlEvent {
             }
         }
         int cnt = d.Rooms.Count-1-loc;
-        // Averages over the rooms left; in the last room cnt is 0, and both values become NaN or
-        // infinity.
-        myCalculatedGemShare/=cnt;
-        myCalculatedLairOdds/=cnt;
+        // Averages over the rooms left; in the last room none are left, and both stay 0.
+        if(cnt>0) {
+            myCalculatedGemShare/=cnt;
+            myCalculatedLairOdds/=cnt;
+        }
     }
 
     public override float Act(bool qUndo = false) {

@@ -166,7 +166,7 @@ public class ViewDungeon : MonoBehaviour
     /// </summary>
     public void DespawnGem(GameObject gem)
     {
-        DOTween.Kill(gem, false);
+        DOTween.Kill(gem.transform, false);
         gem.transform.SetParent(null);
         gem.SetLayer(LayerMask.NameToLayer("Default"));
         gem.transform.localScale = new Vector3(12.0f, 8.0f, 12.0f);

@@ -44,13 +44,13 @@ public class ViewPlayerToken : MonoBehaviour
     }
 
     /// <summary>
-    /// The line object is activated even when qShow is false; LateUpdate just stops updating it.
+    /// Shows or hides the line object; LateUpdate keeps a shown line between token and panel.
     /// </summary>
     public void showLine(bool qShow, Transform playerArea = null)
     {
         myQShowLine = qShow;
         myPlayerArea = playerArea;
-        myLine.gameObject.SetActive(true);
+        myLine.gameObject.SetActive(qShow);
     }
 
     /// <summary>

@@ -40,13 +40,11 @@ namespace DG.Tweening {
         public static Tweener To(DOSetter<float> setter, float startValue, float endValue, float duration) =>
             Add(null, duration, null, v => setter(Lerp(startValue, endValue, v)));
 
-        // Kills tweens whose target is the object, or a component of that GameObject.
+        // Kills tweens whose target is the object.
         public static int Kill(object targetOrId, bool complete = false) {
             int count = 0;
             foreach (Tween t in myTweens.ToArray()) {
-                bool match = t.target != null && (ReferenceEquals(t.target, targetOrId) ||
-                    t.target is Component c && targetOrId is GameObject g && ReferenceEquals(c.gameObject, g));
-                if (t.killed || !match) continue;
+                if (t.killed || t.target == null || !ReferenceEquals(t.target, targetOrId)) continue;
                 count++;
                 t.killed = true;
             }

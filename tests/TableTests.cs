@@ -247,6 +247,12 @@ public class HistoryTests
     static int history() =>
         ((System.Collections.Generic.List<ControlEvent>)typeof(Control).GetField("myEvents", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Logic.I)).Count;
 
+    static string state() =>
+        string.Join(" ", M.TheAdventures) + " | " + M.DungeonId + " " +
+        string.Join(" ", M.Dungeon.Rooms.Select(r => r.Type + "@" + r.Pos.X + "," + r.Pos.Y + ":" + r.Gems + "/" + r.Coins + "/" + r.Value)) +
+        " | " + string.Join(" ", M.Players.Select(p => p.InHand + "/" + p.InChest + "/" + p.Visited.Count)) + " | " + M.TheStats.toText(null) +
+        " | " + string.Join(" ", PlayerPrefsX.GetIntArray("USES"));
+
     [Fact]
     public void UndoRevertsTheTrailingDelaysAndStopsAtAnEventThatCantBeUndone()
     {
@@ -269,17 +275,28 @@ public class HistoryTests
     [Fact]
     public void LazyUndoDropsTheDelaysAndRebuildsTheModelFromTheRest()
     {
-        play("human", "ai");
+        // On this seed the AI crosses a lava lake after seat 0 leaves.
+        G.play(36, "human", "ai");
+        run("pick 0 LEAVE");
+        Assert.Equal(1, M.TheStats.LavaLakesCrossed);
         int before = history();
         Model old = M;
+        string played = state();
         Logic.I.addEvent(new EDelay(0.1f));
+        // A delay that can't be undone but continues the undo is kept and passed over.
+        Logic.I.addEvent(new EDelay(0.1f) { QUndoable = false });
         Engine.Run(1);
 
         run("undo lazy");
-        Assert.Equal(before, history());
+        Assert.Equal(before + 1, history());
         Assert.NotSame(old, M);
         Assert.Equal(new[] { 0, 1 }, M.Players.Select(p => p.TablePos));
         Assert.True(M.at(1).QAI);
+        // The replay draws the same adventures and rooms and counts the same figures and uses, and
+        // starts no countdown or lake crossing of its own.
+        Assert.Equal(played, state());
+        run("wait 5");
+        Assert.Equal(played, state());
         noErrors();
     }
 }
