@@ -344,10 +344,9 @@ public class PostExecute : ControlEvent
                     var curr = p.Visited[p.Visited.Count - 1].Pos; // the room they're actually in!
                     var prev = p.Visited[p.Visited.Count - 2].Pos;
                     // Leaving tokens face back toward the previous room (prev minus curr), while
-                    // moving tokens below face forward (curr minus prev). 57.29578 converts
-                    // radians to degrees, so a step of +1 in X gives 0 degrees and +1 in Y gives
-                    // 90.
-                    float angle = 57.29578f * Mathf.Atan2(prev.Y - curr.Y, prev.X - curr.X);
+                    // moving tokens below face forward (curr minus prev). A step of +1 in X gives 0
+                    // degrees and +1 in Y gives 90.
+                    float angle = Mathf.Rad2Deg * Mathf.Atan2(prev.Y - curr.Y, prev.X - curr.X);
 
                     v.myPlayerTokens[p.TablePos].transform.DORotate(Vector3.forward * angle, 1f);
                 }
@@ -358,7 +357,7 @@ public class PostExecute : ControlEvent
                 // two entries here.
                 var curr = p.Visited[p.Visited.Count - 1].Pos; // the room they're actually in!
                 var prev = p.Visited[p.Visited.Count - 2].Pos;
-                float angle = 57.29578f * Mathf.Atan2(curr.Y - prev.Y, curr.X - prev.X);
+                float angle = Mathf.Rad2Deg * Mathf.Atan2(curr.Y - prev.Y, curr.X - prev.X);
 
                 v.myPlayerTokens[p.TablePos].transform.DORotate(Vector3.forward * angle, 1f);
             }
