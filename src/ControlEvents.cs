@@ -85,7 +85,6 @@ public class ScarePlayersOut : ControlEvent
 		spiderPath.Add(6*Vector3.left);
 
 		spider.GetComponentInChildren<Animator>().SetTrigger("run");
-		var start = spider.transform.position;
 
 		// The spider runs for 7.75 s, longer than the 5 s retreat, so it is still leaving after
 		// the players are out.
@@ -154,7 +153,7 @@ public class TransferToChest : ControlEvent
 
 		foreach (int p in LeavingPlayers)
 		{
-			Logic.I.State.TheStats.GemsLooted += Logic.I.State.at(p).InHand;
+			m.TheStats.GemsLooted += m.at(p).InHand;
 		}
 
 		// During reprocessing the coroutine in Act does not move the gems, so the model is updated

@@ -62,7 +62,7 @@ public class AskAndWait : ControlEvent {
         // With no human inside the countdown starts at once, and Act waits 2 s so the AI choices
         // can be seen. A replay has the choices already.
         bool qInstant = m.Players.All(tp => !tp.QInside || tp.QAI);
-        myAIDelay = m.Players.All(tp => !tp.QInside || tp.QAI) ? 2 : 0;
+        myAIDelay = qInstant ? 2 : 0;
 
         if (qInstant && !c.QReprocessingEvents) {
             Logic.I.forceDelayStart();
@@ -283,8 +283,7 @@ public class BuildDungeon : ControlEvent {
     }
 
     public void layoutRooms(Model m, ModelDungeon d) {
-        Grid nextPos;
-        nextPos = new Grid { X = 0, Y = 0 };
+        Grid nextPos = new Grid { X = 0, Y = 0 };
 
         var i = 0;
         var lastRooms = new List<ModelRoom>();
@@ -338,7 +337,7 @@ public class BuildDungeon : ControlEvent {
                     Part = r.Part,
                     Depth = r.Depth,
                     QTimedPerfectly = r.QTimedPerfectly
-                }; ;
+                };
                 ModelRoom fork1 = new ModelRoom() {
                     Type = ModelRoom.RoomType.ADVENTURE,
                     Pos = new Grid() { X = splits, Y = nextPos.Y },
@@ -346,7 +345,7 @@ public class BuildDungeon : ControlEvent {
                     Part = r.Part,
                     Depth = r.Depth,
                     QTimedPerfectly = r.QTimedPerfectly
-                }; ;
+                };
 
                 // The perfect-exit mark passes to the forks.
                 r.QTimedPerfectly = false;

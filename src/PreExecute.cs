@@ -260,7 +260,7 @@ public class PreExecute : ControlEvent {
         // Coins
         List<Player> inRoom = Logic.I.State.Players.Where(p => p.QInside && p.room().Pos == r.Pos).ToList();
         // Give away the coins
-        int share = inRoom.Count == 0 ? 0 : Mathf.FloorToInt((float)(r.Coins / inRoom.Count));
+        int share = inRoom.Count == 0 ? 0 : r.Coins / inRoom.Count;
         // Fewer coins than players, or nobody inside, means nobody gets any, and the coins stay in
         // the room.
         if (share == 0) {
@@ -317,7 +317,6 @@ public class PreExecute : ControlEvent {
             // Alone, the player is robbed only while their watch time is still in the future. In a
             // group, only those whose watch time equals the latest are robbed.
             if(numInside == 1 && latestTime > Time.time || numInside>1 && (Mathf.Approximately(latestTime,p.WatchfulTime))) {
-                Vector3 eyes = Logic.I.GameView.myPlayerTokens[p.TablePos].transform.position;
                 // Takes a quarter of the hand, rounded up, so any gem in hand loses at least one.
                 int amt = Mathf.CeilToInt(p.InHand/4f);
                 // The duration only grows with the largest theft and is capped at 0.75s.

@@ -225,7 +225,7 @@ public class ViewDungeon : MonoBehaviour
             go.transform.SetParent(transform, true);
             go.GetComponent<ViewMasterGem>().setNumberGems(room.Gems);
             myShownGems.Add(room.Pos, go);
-        };
+        }
 
         if (room.Coins > 0)
         {

@@ -232,8 +232,6 @@ public class ViewMiniGameCatch : MonoBehaviour
                 continue;
             else if (to.When <= 0)
             {
-                float xDiffMagnitude = Mathf.Abs(to.Where.x -
-                                                 myTransientCatcherPosition.x);
                 if (to.What == TossedObject.Type.Web)
                 {
                     // For a web the goal is one tile off it toward the centre, so the AI moves

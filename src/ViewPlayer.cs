@@ -191,8 +191,6 @@ public class ViewPlayer : MonoBehaviour
     public void animateThievingMonkey()
     {
         ThievingMonkey.SetActive(true);
-        Image monkeyImage = ThievingMonkey.GetComponent<Image>();
-        RectTransform rect = ThievingMonkey.GetComponent<RectTransform>();
         iTween.MoveTo(ThievingMonkey, iTween.Hash(
             "path", new Vector3[]
             {

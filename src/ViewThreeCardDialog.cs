@@ -101,7 +101,7 @@ public class ViewThreeCardDialog : MonoBehaviour
       AudioManager.sayCarnie(1);
 
       // battle of the randos... 
-      float delt = 3f/(float)mySwaps;
+      float delt = 3f/mySwaps;
       WaitForSeconds wait = new WaitForSeconds(delt);
       for(int k=0; k<mySwaps; k++)
       {
