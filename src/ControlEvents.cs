@@ -288,14 +288,14 @@ public class WalkPlayersOut : ControlEvent
 			int coinsDealt = kvp.Value;
 			// Only leavers who visited this sphinx room share its coins. 10 coins among 3 visitors
 			// gives 3 each.
-			int[] coinRecepients = LeavingPlayers.Where(lp => m.at(lp).Visited.Any(mr => mr.Pos == where)).ToArray();
+			int[] coinRecipients = LeavingPlayers.Where(lp => m.at(lp).Visited.Any(mr => mr.Pos == where)).ToArray();
 
 			// If no leaver visited the room, its coins stay where they are.
-			if ( coinRecepients.Length == 0 )
+			if ( coinRecipients.Length == 0 )
 				continue;
 
-			int coinShare = coinsDealt / coinRecepients.Length;
-			dpt.quickCoins(coinShare, where, coinRecepients);
+			int coinShare = coinsDealt / coinRecipients.Length;
+			dpt.quickCoins(coinShare, where, coinRecipients);
 		}
 
 		Logic.I.addEvent(dpt, true);

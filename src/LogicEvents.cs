@@ -328,7 +328,7 @@ public class BuildDungeon : ControlEvent {
             } else if (r.Type == ModelRoom.RoomType.ADVENTURE && r.Adventure == Model.Adventures.Sphinx) {
                 // Sphinx forks into two rooms, one in the next column and one beside the current
                 // cell on the free side. Both are linked forward to whatever comes next.
-                var splits = nextPos.X + 1;
+                var splitX = nextPos.X + 1;
                 var splitY = d.qRoom(nextPos.X, nextPos.Y - 1) ? nextPos.Y + 1 : nextPos.Y - 1;
                 ModelRoom fork0 = new ModelRoom() {
                     Type = ModelRoom.RoomType.ADVENTURE,
@@ -340,7 +340,7 @@ public class BuildDungeon : ControlEvent {
                 };
                 ModelRoom fork1 = new ModelRoom() {
                     Type = ModelRoom.RoomType.ADVENTURE,
-                    Pos = new Grid() { X = splits, Y = nextPos.Y },
+                    Pos = new Grid() { X = splitX, Y = nextPos.Y },
                     Adventure = Model.Adventures.SphinxB,
                     Part = r.Part,
                     Depth = r.Depth,
@@ -368,7 +368,7 @@ public class BuildDungeon : ControlEvent {
                 lastRooms.Add(fork0);
                 lastRooms.Add(fork1);
 
-                nextPos.X = splits;
+                nextPos.X = splitX;
                 nextPos.Y = splitY;
 
             } else {

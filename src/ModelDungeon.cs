@@ -71,15 +71,15 @@ public class ModelRoom
 	public Model.Adventures Adventure;
 	public int Part;
 
-	public void setGems(int playerDeck)
+	public void setGems(int numPlayers)
 	{
 		// A player count below 1 is treated as 2 players.
-		if (playerDeck < 1)
-			playerDeck = 2;
+		if (numPlayers < 1)
+			numPlayers = 2;
 
 		// Example with 4 players and CardId 2: 0.29 − 0.048 = 0.242, × 3 = 0.726, × 4 = 2.904, +
 		// 0.5 rounds down to 3, so Gems = 4.
-		Gems = 1 + Mathf.FloorToInt( playerDeck * (( 0.29f - 0.012f * playerDeck ) * ( CardId + 1 ) ) + 0.5f );
+		Gems = 1 + Mathf.FloorToInt( numPlayers * (( 0.29f - 0.012f * numPlayers ) * ( CardId + 1 ) ) + 0.5f );
 		Gems = Mathf.Clamp(Gems, 1, 25);
 	}
 }

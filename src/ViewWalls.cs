@@ -14,106 +14,106 @@ public class ViewWalls : MonoBehaviour
    public Sprite[] Open0123;
 
    /// <summary>
-   /// walls and ceilings are indexed by side 0 to 3. Bit k of aa is set when ceiling k is missing,
-   /// so the open-side pattern picks a ceiling sprite and a rotation of 90 degrees per step.
+   /// walls and ceilings are indexed by side 0 to 3. Bit k of openSides is set when ceiling k is
+   /// missing, so the open-side pattern picks a ceiling sprite and a rotation of 90 degrees per step.
    /// </summary>
    public void setWalls(bool[] walls, bool[] ceilings)
    {
-      int aa = 0;
+      int openSides = 0;
 
       for(int k=0; k<4; k++)
       {
          Sides[k].gameObject.SetActive(walls[k]);
 
          if(ceilings!=null)
-            aa |= (ceilings[k]?0:1)<<k;
+            openSides |= (ceilings[k]?0:1)<<k;
       }
       // With no ceiling data only the side walls are updated and the top is left as it was.
       if(ceilings==null) return;
 
-      // aa 0, with all ceilings present, keeps this default sprite.
+      // openSides 0, with all ceilings present, keeps this default sprite.
       Sprite top = Open0[0];
-      float rt = 0;
+      float angle = 0;
 
-      if(aa==1)
+      if(openSides==1)
       {
-         top   = of(Open0);
-         rt    = 0;
+         top   = anyOf(Open0);
+         angle = 0;
       }  
-      else if(aa==2)
+      else if(openSides==2)
       {
-         top   = of(Open0);
-         rt    = 90;
+         top   = anyOf(Open0);
+         angle = 90;
       }  
-      else if(aa==4)
+      else if(openSides==4)
       {
-         top   = of(Open0);
-         rt    = 180;
+         top   = anyOf(Open0);
+         angle = 180;
       }  
-      else if(aa==8)
+      else if(openSides==8)
       {
-         top   = of(Open0);
-         rt    = 270;
+         top   = anyOf(Open0);
+         angle = 270;
       }
-      else if(aa==3)
+      else if(openSides==3)
       {
-         top   = of(Open01);
-         rt    = 0;
+         top   = anyOf(Open01);
+         angle = 0;
       }  
-      else if(aa==6)
+      else if(openSides==6)
       {
-         top   = of(Open01);
-         rt    = 90;
+         top   = anyOf(Open01);
+         angle = 90;
       }  
-      else if(aa==12)
+      else if(openSides==12)
       {
-         top   = of(Open01);
-         rt    = 180;
+         top   = anyOf(Open01);
+         angle = 180;
       }  
-      else if(aa==9)
+      else if(openSides==9)
       {
-         top   = of(Open01);
-         rt    = 270;
+         top   = anyOf(Open01);
+         angle = 270;
       }  
-      else if(aa==5)
+      else if(openSides==5)
       {
          // Opposite sides open: rotating by 90 covers both patterns 5 and 10.
-         top   = of(Open02);
-         rt    = 0;
+         top   = anyOf(Open02);
+         angle = 0;
       }  
-      else if(aa==10)
+      else if(openSides==10)
       {
-         top   = of(Open02);
-         rt    = 90;
+         top   = anyOf(Open02);
+         angle = 90;
       }  
-      else if(aa==7)
+      else if(openSides==7)
       {
-         top   = of(Open012);
-         rt    = 0;
+         top   = anyOf(Open012);
+         angle = 0;
       }  
-      else if(aa==14)
+      else if(openSides==14)
       {
-         top   = of(Open012);
-         rt    = 90;
+         top   = anyOf(Open012);
+         angle = 90;
       }  
-      else if(aa==13)
+      else if(openSides==13)
       {
-         top   = of(Open012);
-         rt    = 180;
+         top   = anyOf(Open012);
+         angle = 180;
       }  
-      else if(aa==11)
+      else if(openSides==11)
       {
-         top   = of(Open012);
-         rt    = 270;
+         top   = anyOf(Open012);
+         angle = 270;
       }
-      else if(aa==15)
+      else if(openSides==15)
       {
-         top = of(Open0123);
-         rt    = 0;
+         top = anyOf(Open0123);
+         angle = 0;
       }
 
       Top.sprite                 = top;
-      Top.transform.localRotation = Quaternion.Euler(0, 0, rt);
+      Top.transform.localRotation = Quaternion.Euler(0, 0, angle);
    }
 
 
@@ -121,7 +121,7 @@ public class ViewWalls : MonoBehaviour
    /// <summary>
    /// Picks a random variant; the array must not be empty.
    /// </summary>
-   Sprite of(Sprite[] list)
+   Sprite anyOf(Sprite[] list)
    {
       return list[Random.Range(0, list.Length)];
    }
