@@ -6,7 +6,6 @@ using UniExtensions;
 using UnityEngine;
 using DG.Tweening;
 
-// ScarePlayersOut
 public class ScarePlayersOut : ControlEvent
 {
 	static private float WALK_OUT_TIME = 5f;
@@ -97,7 +96,6 @@ public class ScarePlayersOut : ControlEvent
 	}
 }
 
-// StartGame
 public class StartGame : ControlEvent
 {
 	/// <summary>
@@ -141,7 +139,6 @@ public class StartGame : ControlEvent
 	}
 }
 
-// TransferToChest
 public class TransferToChest : ControlEvent
 {
 	public List<int> LeavingPlayers;
@@ -204,7 +201,6 @@ public class TransferToChest : ControlEvent
 	static private WaitForSeconds myDelay = new WaitForSeconds(0.02f);
 }
 
-// WalkPlayersOut
 public class WalkPlayersOut : ControlEvent
 {
 	static private float WALK_OUT_TIME = 3.5f;
